@@ -341,6 +341,14 @@ namespace myPlayer
             Load(item.Path);
         }
 
+        /// <summary>
+        /// Shows a page of the Pages folder, such as "Playlist.xaml", in the animated frame.
+        /// </summary>
+        public void NavigateToPage(string page)
+        {
+            FramePages.Navigate(new Uri("/Pages/" + page, UriKind.Relative));
+        }
+
         private void Stop()
         {
             // Clears the seek bar and labels and shows the play icon after the last track ends

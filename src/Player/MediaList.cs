@@ -35,6 +35,24 @@ namespace myPlayer.Player
       }
     }
 
+    /// <summary>
+    /// The now-playing page's view of the playing track; null while nothing plays.
+    /// </summary>
+    public static ComplexPlayItem CurrentItemInfo
+    {
+      get;
+      set;
+    }
+
+    /// <summary>
+    /// True, with the item, where the audio engine can read the file.
+    /// </summary>
+    public static bool ScanMediaFile(string path, out PlayItem item)
+    {
+      item = AudioEngine.GetItem(path);
+      return item != null;
+    }
+
     public static void Save(string path)
     {
       DataContractSerializer serializer = new DataContractSerializer(typeof(ObservableCollection<PlayItem>));
