@@ -7,6 +7,7 @@ using System.Windows.Media;
 using System.Windows.Controls;
 using System.ComponentModel;
 using System.Windows.Media.Animation;
+using System.Windows.Media.Imaging;
 using Microsoft.Win32;
 using System.Threading;
 using System.IO;
@@ -294,7 +295,22 @@ namespace myPlayer
             SliderSeek.Maximum = _audioEngine.Length;
             TextTotal.Text = AudioEngine.GetTime(SliderSeek.Maximum);
 
-            GridInfo.DataContext = _audioEngine.GetInfo(path);
+            PlayInfo playInfo = _audioEngine.GetInfo(path);
+            GridInfo.DataContext = playInfo;
+
+            // The now-playing page shows the same info; it hides the thumbnail while there is none.
+            ComplexPlayItem itemInfo = new ComplexPlayItem();
+            itemInfo.Item = MediaList.CurrentItem;
+            if (playInfo.AlbumArt != null)
+                itemInfo.Thumbnail = BitmapFrame.Create(new MemoryStream(playInfo.AlbumArt), BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
+            itemInfo.Info1 = playInfo.Title;
+            itemInfo.Info2 = playInfo.Artist;
+            itemInfo.Info3 = playInfo.Album;
+            itemInfo.Info4 = playInfo.Year;
+            MediaList.CurrentItemInfo = itemInfo;
+            Pages.NowPlaying nowPlaying = FramePages.Content as Pages.NowPlaying;
+            if (nowPlaying != null)
+                nowPlaying.RefreshData();
 
             if (Properties.Settings.Default.Slideshow)
             {
@@ -336,6 +352,9 @@ namespace myPlayer
             MediaList.CurrentItem = item;
             this.MusicList.SelectedItem = item;
             this.MusicList.ScrollIntoView(item);
+            Pages.Playlist playlist = FramePages.Content as Pages.Playlist;
+            if (playlist != null)
+                playlist.SelectItem(item);
             // Selection and CurrentItem are updated before loading, so Previous/Next and
             // MediaEnded work from the new item.
             Load(item.Path);

@@ -83,11 +83,11 @@ namespace myPlayer.Player
     }
 
     /// <summary>
-    /// An empty string removes the filter. The item text is lower-cased but search is not, so
-    /// callers must pass lower-case text.
+    /// An empty string removes the filter; case is ignored.
     /// </summary>
     public static void Search(string search)
     {
+      search = search.ToLower();
       var view = CollectionViewSource.GetDefaultView(_items);
       if (search == string.Empty)
       {
