@@ -42,7 +42,6 @@ namespace Un4seen.Bass
             public long Start;
             public Stopwatch Clock = new Stopwatch();
             public bool Paused;
-            public float Volume = 1;
             public SYNCPROC EndSync;
             public int EndSyncHandle;
             public IntPtr EndUser;
@@ -121,10 +120,8 @@ namespace Un4seen.Bass
             lock (_lock)
             {
                 Stream s = Get(handle);
-                if (s == null)
-                    return false;
-                s.Volume = value;
-                return true;
+                // No sound is made, so the volume has nowhere to go.
+                return s != null;
             }
         }
 
