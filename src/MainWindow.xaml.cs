@@ -418,20 +418,29 @@ namespace myPlayer
         private void ScanFolder(string dir)
         {
             // Files in each folder are added before recursing into subfolders, so folder contents
-            // stay grouped. An unreadable folder throws on this thread.
-            foreach (string file in Directory.GetFiles(dir))
+            // stay grouped. A folder that cannot be read is skipped, and the scan goes on.
+            try
             {
-                PlayItem item = AudioEngine.GetItem(file);
-                if (item != null)
-                    this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, (ThreadStart)(() =>
-                    {
-                        MediaList.Items.Add(item);
-                    }));
-            }
+                foreach (string file in Directory.GetFiles(dir))
+                {
+                    PlayItem item = AudioEngine.GetItem(file);
+                    if (item != null)
+                        this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Background, (ThreadStart)(() =>
+                        {
+                            MediaList.Items.Add(item);
+                        }));
+                }
 
-            foreach (string folder in Directory.GetDirectories(dir))
+                foreach (string folder in Directory.GetDirectories(dir))
+                {
+                    ScanFolder(folder);
+                }
+            }
+            catch (UnauthorizedAccessException)
             {
-                ScanFolder(folder);
+            }
+            catch (IOException)
+            {
             }
         }
 
@@ -490,10 +499,13 @@ namespace myPlayer
                     if (ButtonShuffle.IsChecked == true)
                     {
                         Random random = new Random();
-                        // An empty list makes this 0, and indexing item 0 then fails; shuffle may
-                        // also pick the same track again.
+                        // An empty list makes this 0, and the player stops; shuffle may also pick
+                        // the same track again.
                         int index = random.Next(0, MediaList.Items.Count);
-                        this.Load(MediaList.Items[index]);
+                        if (index < MediaList.Items.Count)
+                            this.Load(MediaList.Items[index]);
+                        else
+                            Stop();
                     }
                     else
                     {

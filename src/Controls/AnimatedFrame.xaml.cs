@@ -44,7 +44,7 @@ namespace myPlayer.Controls
             // Must be set before navigating below, because that navigation raises Navigating again
             // synchronously.
             _allowDirectNavigation = true;
-            (sender as ClockGroup).Completed -= Storyboard_Completed;
+            (this.FindResource("FadeOut") as Storyboard).Completed -= Storyboard_Completed;
 
             // Do the navigation
             switch (_navArgs.NavigationMode)

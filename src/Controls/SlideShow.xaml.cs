@@ -100,6 +100,7 @@ namespace myPlayer.Controls
       if (!_images.MoveNext())
       {
         _images.Reset();
+        _images.MoveNext();
       }
       _fadeOut.Begin();
     }

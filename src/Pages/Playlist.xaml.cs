@@ -269,20 +269,29 @@ namespace myPlayer.Pages
 
         private void ScanFolder(string dir)
         {
-            foreach (var file in System.IO.Directory.GetFiles(dir))
+            try
             {
-                PlayItem item = null;
-                if (MediaList.ScanMediaFile(file, out item))
-                    Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Threading.ThreadStart(() =>
-                    {
-                        MediaList.Items.Add(item);
-                    }));
-            }
+                foreach (var file in System.IO.Directory.GetFiles(dir))
+                {
+                    PlayItem item = null;
+                    if (MediaList.ScanMediaFile(file, out item))
+                        Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new System.Threading.ThreadStart(() =>
+                        {
+                            MediaList.Items.Add(item);
+                        }));
+                }
 
-            // Recurses into every subfolder; an unreadable folder throws on this background
-            // thread.
-            foreach (var subdir in System.IO.Directory.GetDirectories(dir))
-                ScanFolder(subdir);
+                // Recurses into every subfolder; a folder that cannot be read, or whose path is
+                // too long, is skipped and the scan goes on.
+                foreach (var subdir in System.IO.Directory.GetDirectories(dir))
+                    ScanFolder(subdir);
+            }
+            catch (UnauthorizedAccessException)
+            {
+            }
+            catch (System.IO.IOException)
+            {
+            }
         }
 
         private void AddFiles(string[] files)

@@ -105,6 +105,7 @@ namespace myPlayer.Player
     void MusicEnded(int a, int b, int c, IntPtr d)
     {
       Bass.BASS_StreamFree(_stream);
+      _timer.Stop();
       if (MediaEnded != null)
       {
         MediaEnded(null, EventArgs.Empty);
@@ -171,12 +172,14 @@ namespace myPlayer.Player
     }
 
     /// <summary>
-    /// Expects path to be readable; GetItem checks for null tags, this method does not.
+    /// A file that cannot be read, such as one moved since it was added, gives empty info.
     /// </summary>
     public PlayInfo GetInfo(string path)
     {
       var tag = GetTags(path);
       PlayInfo info = new PlayInfo();
+      if (tag == null)
+        return info;
       info.Title = tag.title;
       if (info.Title == string.Empty)
       {

@@ -23,7 +23,7 @@ namespace myPlayer.Player
     {
       try
       {
-        string u = string.Format("http://ws.audioscrobbler.com/2.0/?method=artist.getimages&artist={0}&api_key=YOUR_LASTFM_API_KEY", Artist);
+        string u = string.Format("http://ws.audioscrobbler.com/2.0/?method=artist.getimages&artist={0}&api_key=YOUR_LASTFM_API_KEY", System.Uri.EscapeDataString(Artist));
         XPathDocument doc = new System.Xml.XPath.XPathDocument(u);
         XPathNavigator nav = doc.CreateNavigator();
         XPathNodeIterator it = nav.Select("lfm[@status='ok']/images/image/sizes/size[@name='original']");

@@ -68,6 +68,9 @@ namespace myPlayer.Tests
             Assert.True(engine.Play());
             Assert.True(ended.WaitOne(5000));
             Assert.False(engine.IsPlaying);
+
+            // A playlist entry whose file has been moved since gives empty info.
+            Assert.Null(engine.GetInfo(Path.Combine(_dir, "moved.wav")).Title);
         }
 
         [Fact]
