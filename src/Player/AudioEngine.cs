@@ -30,7 +30,7 @@ namespace myPlayer.Player
       get 
       {
         long l = Bass.BASS_ChannelGetLength(_stream) - 1;
-        return Bass.BASS_ChannelBytes2Seconds(_stream, (    long)l);
+        return Bass.BASS_ChannelBytes2Seconds(_stream, l);
       }
     }
 
@@ -39,7 +39,7 @@ namespace myPlayer.Player
       get 
       {
         long l = Bass.BASS_ChannelGetPosition(_stream) - 1;
-        return Bass.BASS_ChannelBytes2Seconds(_stream, (long)l);
+        return Bass.BASS_ChannelBytes2Seconds(_stream, l);
       }
       set { Bass.BASS_ChannelSetPosition(_stream, value); }
     }
@@ -102,7 +102,7 @@ namespace myPlayer.Player
     /// <summary>
     /// BASS sync callback at the end of the stream; it runs off the UI thread.
     /// </summary>
-    void MusicEnded(int a, int b, int c, IntPtr d)
+    void MusicEnded(int handle, int channel, int data, IntPtr user)
     {
       Bass.BASS_StreamFree(_stream);
       _timer.Stop();
