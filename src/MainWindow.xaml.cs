@@ -174,7 +174,7 @@ namespace myPlayer
             dlg.Multiselect = true;
 
             if (dlg.ShowDialog() == true)
-                AddFiles(dlg.FileNames.ToArray());
+                AddFiles(dlg.FileNames);
         }
 
         private void TextBoxSearch_TextChanged(object sender, TextChangedEventArgs e)
@@ -215,17 +215,17 @@ namespace myPlayer
             System.Windows.Controls.Button buttonSortBy = (sender as System.Windows.Controls.Button);
             // The button's label text is used directly as the sort key, so labels must match what
             // MediaList.SortBy accepts.
-            string SortBy = (buttonSortBy.Content as System.Windows.Controls.TextBlock).Text;
-            MediaList.SortBy = SortBy;
+            string sortBy = (buttonSortBy.Content as System.Windows.Controls.TextBlock).Text;
+            MediaList.SortBy = sortBy;
             MediaList.Sort();
         }
 
         private void ButtonSortDirection_Click(object sender, RoutedEventArgs e)
         {
             System.Windows.Controls.Button buttonSortDirection = (sender as System.Windows.Controls.Button);
-            string SortDirection = (buttonSortDirection.Content as System.Windows.Controls.TextBlock).Text;
+            string sortDirection = (buttonSortDirection.Content as System.Windows.Controls.TextBlock).Text;
             // Any label other than "Ascendent" sorts descending.
-            MediaList.SortDirection = (SortDirection == "Ascendent") ? System.ComponentModel.ListSortDirection.Ascending : System.ComponentModel.ListSortDirection.Descending;
+            MediaList.SortDirection = (sortDirection == "Ascendent") ? System.ComponentModel.ListSortDirection.Ascending : System.ComponentModel.ListSortDirection.Descending;
             MediaList.Sort();
         }
 
