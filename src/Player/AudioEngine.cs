@@ -201,22 +201,22 @@ namespace myPlayer.Player
       var tag = GetTags(path);
       if (tag == null)
         return null;
-      PlayItem info = new PlayItem();
-      info.Path = path;
-      info.Title = tag.title;
+      PlayItem item = new PlayItem();
+      item.Path = path;
+      item.Title = tag.title;
       // An empty title falls back to the file name, and an empty album to the folder name.
-      if (info.Title == string.Empty)
+      if (item.Title == string.Empty)
       {
-        info.Title = Path.GetFileNameWithoutExtension(path);
+        item.Title = Path.GetFileNameWithoutExtension(path);
       }
-      info.Artist = tag.artist;
-      info.Album = tag.album;
-      if (info.Album == string.Empty)
+      item.Artist = tag.artist;
+      item.Album = tag.album;
+      if (item.Album == string.Empty)
       {
-        info.Album = new DirectoryInfo(Path.GetDirectoryName(path)).Name;
+        item.Album = new DirectoryInfo(Path.GetDirectoryName(path)).Name;
       }
-      info.Duration = AudioEngine.GetTime(tag.duration);
-      return info;
+      item.Duration = AudioEngine.GetTime(tag.duration);
+      return item;
     }
   }
 }
